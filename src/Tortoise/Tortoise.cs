@@ -389,6 +389,9 @@ namespace Tortoise
                 case cmdTxSetRfFrequency:
                     TxStoreRfFrequency(tx, payload, (uint)payload.Length);
                     break;
+                case cmdTxSetRfOutput:
+                    TxStoreRfOutput(tx, payload, (uint)payload.Length);
+                    break;
                 case cmdTxGetGeneralInfo:
                     TxStoreGeneralInfo(tx, payload, (uint)payload.Length);
                     break;
@@ -402,6 +405,9 @@ namespace Tortoise
                     TxStorePowerRange(tx, payload, (uint)payload.Length);
                     break;
 
+                case cmdTxCalGetValid:
+                    TxCalStoreValid(tx, payload, (uint)payload.Length);
+                    break;
                 case cmdTxCalGetFrequencyStep:
                     TxCalStoreFrequencyStep(tx, payload, (uint)payload.Length);
                     break;
@@ -1200,7 +1206,7 @@ namespace Tortoise
         public void TxStoreRfFrequency(byte tx, byte[] data, uint len)
         {
             Tx[tx].Hertz = Evrafen.Toolbox.ToUInt64(data, 0, 5);
-            Tx[tx].BandType = data[6];
+            Tx[tx].BandType = data[5];
         }
 
         /// <summary>
@@ -1325,7 +1331,7 @@ namespace Tortoise
         public void TxStorePowerRange(byte tx, byte[] data, uint len)
         {
             GprMinPower = BitConverter.ToInt16(data, 0);
-            GprMaxPower = BitConverter.ToInt16(data, 1);
+            GprMaxPower = BitConverter.ToInt16(data, 2);
         }
 
         /// <summary>
@@ -1824,7 +1830,8 @@ namespace Tortoise
 
         private void TxCalStoreBandType(byte tx, byte[] data, uint len)
         {
-            Tx[tx].BandType = data[0];
+            byte band = data[0];
+            Tx[tx].Band[band].BandType = data[1];
         }
 
         public void TxCalSetTableReverse(byte table, ushort threshold)

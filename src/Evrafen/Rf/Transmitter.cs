@@ -103,5 +103,17 @@ namespace Evrafen.Rf
         public double PaAmperes;
     }
 
+    public class TxCalTable
+    {
+        public ulong Frequency;
+        public TxCalEntry[] Entry;
+    }
+
+    public class TxCalEntry
+    {
+        public short Power;
+        public ushort Adc;
+    }
+
 
 }
