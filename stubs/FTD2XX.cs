@@ -38,6 +38,10 @@ public static class FTD2XX
         public long LineFreeAt;
     }
 
+    // How long Write takes to return once the device has the bytes, in ms, as on a busy bus; a
+    // test sets it so that a reply can arrive before Write returns.
+    public static int WriteLatency = 0;
+
     private static readonly Chip[] Chips =
     {
         new Chip { SerialNumber = "FT7Q3K1A", Device = new Device(0) },
@@ -153,6 +157,7 @@ public static class FTD2XX
     {
         FT_STATUS status = WithChip(handle, chip => Queue(chip, length, chip.Device.Receive(buffer, (int)length)));
         bytesWritten = status == FT_STATUS.FT_OK ? length : 0;
+        System.Threading.Thread.Sleep(WriteLatency);
         return status;
     }
 

@@ -769,11 +769,11 @@ namespace Tortoise
             // The trailing zero is part of every frame, including frames with no parameters, so
             // the buffer is always two bytes longer than the parameters.
             b[1 + len] = 0;
-            Port.Write(b, (uint)(len + 2));
             // The response id and the event reset decide which incoming record releases the wait.
             // ProcessRecord sets the event only when a record's id equals this command byte.
             DeviceResponseId = cmd;
             DeviceResponseEvent.Reset();
+            Port.Write(b, (uint)(len + 2));
             return (DeviceResponseEvent.WaitOne(2000, false));
         }
         #endregion
@@ -804,11 +804,11 @@ namespace Tortoise
             b[2] = cmd;
             if (len > 0) { Buffer.BlockCopy(parms, 0, b, 3, len); }
             b[3 + len] = 0;
-            Port.Write(b, (uint)(len + 4));
             // The wait is released by ProcessPassThrough when the reply's inner id matches this
             // cmd, not the outer pass-through id.
             TxResponseId = cmd;
             TxResponseEvent.Reset();
+            Port.Write(b, (uint)(len + 4));
             return (TxResponseEvent.WaitOne(2000, false));
         }
         #endregion
@@ -854,10 +854,10 @@ namespace Tortoise
             b[3] = cmd;
             if (len > 0) { Buffer.BlockCopy(parms, 0, b, 4, len); }
             b[4 + len] = 0;
-            Port.Write(b, (uint)(len + 5));
             // Released by ProcessModPassThrough when the id of the module reply matches cmd.
             ModResponseId = cmd;
             ModResponseEvent.Reset();
+            Port.Write(b, (uint)(len + 5));
             return (ModResponseEvent.WaitOne(2000, false));
         }
         #endregion

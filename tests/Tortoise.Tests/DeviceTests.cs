@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Threading;
 using Evrafen.Rf;
 using Xunit;
@@ -33,6 +34,30 @@ namespace Tortoise.Tests
             tortoise.Disconnect();
             Assert.True(tortoise.Connect(0));
             Assert.False(new Tortoise().Connect(2));
+        }
+
+        [Fact]
+        public void RepliesThatArriveBeforeWriteReturnsAreKept()
+        {
+            Assert.True(tortoise.Connect(0));
+            tortoise.TxNum = 0;
+            tortoise.CurrentModType = Tortoise.MT_LTE;
+            FTD2XX.WriteLatency = 100;
+            try
+            {
+                Stopwatch watch = Stopwatch.StartNew();
+                Assert.Equal("TTX 2.04", tortoise.GetFirmwareVersion());
+                tortoise.TxGetFirmwareVersion();
+                Assert.Equal("PA 1.10", tortoise.Tx[0].FirmwareVersion);
+                tortoise.SetLteSSC(8);
+                Assert.Equal(8, tortoise.GetLteSSC());
+                // A reply that was in before Write returned still releases the wait at once.
+                Assert.InRange(watch.ElapsedMilliseconds, 0, 1999);
+            }
+            finally
+            {
+                FTD2XX.WriteLatency = 0;
+            }
         }
 
         [Fact]

@@ -25,17 +25,17 @@ namespace Evrafen.Connection
             if (ftStatus == FTD2XX.FT_STATUS.FT_OK)
             {
                 // RTS is held low while the line is configured and raised only after every setting
-                // succeeds; any failure returns with the handle still open and RTS low.
+                // succeeds; any failure closes the handle again and returns false.
                 if (!ClrRts())
-                    return false;
+                { Close(); return false; }
                 if (!SetBaudRate(BaudRate))
-                    return false;
+                { Close(); return false; }
                 if (!SetDataParms())
-                    return false;
+                { Close(); return false; }
                 if (!SetFlowControl())	// We will not use flow-control
-                    return false;
+                { Close(); return false; }
                 if (!SetRts())
-                    return false;
+                { Close(); return false; }
                 // Substring throws if the serial number is shorter than eight characters.
                 SerialNumber = list[devnum].SerialNumber.Substring(0, 8);
                 return true;
@@ -55,7 +55,7 @@ namespace Evrafen.Connection
 
         public bool SetStopBits(int bits)
         {
-            // Any value other than 1 or 2 leaves the previous setting and still reports success.
+            // Any value other than 1 or 2 leaves the previous setting and returns false.
             // The new value applies only at the next Open, since only SetDataParms sends it.
             switch (bits)
             {
@@ -65,6 +65,8 @@ namespace Evrafen.Connection
                 case 2:
                     StopBits = FTD2XX.FT_STOP_BITS_2;
                     break;
+                default:
+                    return false;
             }
             return true;
         }
