@@ -1830,8 +1830,7 @@ namespace Tortoise
 
         private void TxCalStoreBandType(byte tx, byte[] data, uint len)
         {
-            byte band = data[0];
-            Tx[tx].Band[band].BandType = data[1];
+            Tx[tx].Band[data[0]].BandType = data[1];
         }
 
         public void TxCalSetTableReverse(byte table, ushort threshold)
