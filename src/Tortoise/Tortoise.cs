@@ -958,8 +958,8 @@ namespace Tortoise
         {
             // Layout: tx at 0, a 5-byte frequency at 1 to 5, the mod flag at 6, then min at 7 and
             // max at 9 as little-endian shorts.
-            MinPower = (short)(BitConverter.ToInt16(data, 7));
-            MaxPower = (short)(BitConverter.ToInt16(data, 9));
+            MinPower = BitConverter.ToInt16(data, 7);
+            MaxPower = BitConverter.ToInt16(data, 9);
         }
 
         public void GetGlobalPowerRange(byte tx,
@@ -1023,7 +1023,7 @@ namespace Tortoise
             // Same layout as the SetXmitParms payload. Power is a shared field that the
             // calibration entry-power reply also overwrites.
             Hz = Evrafen.Toolbox.ToUInt64(data, 1, 5);
-            Power = (short)(BitConverter.ToInt16(data, 6));
+            Power = BitConverter.ToInt16(data, 6);
             ModOn = data[8];
         }
 
@@ -1227,7 +1227,7 @@ namespace Tortoise
         {
             byte[] b = new byte[3];
             b[0] = 0;
-            short power = (short)0;
+            short power = 0;
             Evrafen.Toolbox.ToBytes(power, ref b, 1);
             TxCommand(cmdTxSetRfOutput, b, 3);
         }
@@ -1308,7 +1308,7 @@ namespace Tortoise
             b[0] = 0;
             b[1] = 0;
             b[2] = 0;
-            ushort temp = (ushort)0;
+            ushort temp = 0;
             Evrafen.Toolbox.ToBytes(temp, ref b, 3);
             TxCommand(cmdTxSetRfOutputByAdc, b, 5);
         }
