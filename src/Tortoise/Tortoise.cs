@@ -289,7 +289,6 @@ namespace Tortoise
         {
             if (ProcessRecord(e.ID, e.Data, e.Length) == -1) { return; }
             RecID = (byte)e.ID;
-            RecData = new byte[e.Length];
             RecData = e.Data; RecLength = e.Length;
             switch (e.ID)
             {
